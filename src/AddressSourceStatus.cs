@@ -3,6 +3,36 @@ using System;
 namespace DorreVik.Addresses.DaData.Source
 {
     /// <summary>
+    /// Стабильное состояние ответа внешнего источника.
+    /// </summary>
+    public enum DaDataSourceStatus
+    {
+        /// <summary>Источник вернул значение.</summary>
+        Success,
+
+        /// <summary>Запрос отклонён до обращения к источнику или источником.</summary>
+        InvalidRequest,
+
+        /// <summary>Источник не принял маркер или секретный ключ.</summary>
+        Unauthorized,
+
+        /// <summary>Источник не нашёл объект.</summary>
+        NotFound,
+
+        /// <summary>Превышено число запросов к источнику.</summary>
+        RateLimited,
+
+        /// <summary>Источник недоступен.</summary>
+        Unavailable,
+
+        /// <summary>Ответ источника не разобран.</summary>
+        InvalidResponse,
+
+        /// <summary>Ответ источника неполон.</summary>
+        Incomplete
+    }
+
+    /// <summary>
     /// Нормализованный результат загрузки из внешнего источника.
     /// </summary>
     public sealed class DaDataSourceResult<T>
