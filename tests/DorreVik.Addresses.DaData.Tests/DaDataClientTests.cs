@@ -12,7 +12,7 @@ namespace DorreVik.Addresses.DaData.Tests;
 
 public sealed class DaDataClientTests
 {
-    internal const string MoscowFlat = """
+    private const string MoscowFlat = """
         {"value":"г Москва, ул Тверская, д 7 к 2, кв 15","unrestricted_value":"101000, г Москва, ул Тверская, д 7 к 2, кв 15",
          "data":{"region":"Москва","region_with_type":"г Москва","region_fias_id":"0c5b2444-70a0-4932-980c-b4dc0d3f02b5",
           "city":"Москва","city_with_type":"г Москва","city_fias_id":"0c5b2444-70a0-4932-980c-b4dc0d3f02b5",

@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 namespace DorreVik.Addresses.DaData.Tests;
 
 /// <summary>
-/// Обработчик HTTP вместо сети: записывает запрос и отвечает заданным кодом и телом.
+/// Обработчик HTTP вместо сети: записывает запрос и отвечает заданным кодом и телом; без тела и кода — отказ соединения.
 /// </summary>
 internal sealed class FakeHttpHandler : HttpMessageHandler
 {
