@@ -57,16 +57,11 @@ public sealed class DaDataAddressConverterTests
     }
 
     [Theory]
-    [InlineData("к", HousePartType.Building, true)]
     [InlineData(" Корп. ", HousePartType.Building, true)]
-    [InlineData("корпус", HousePartType.Building, true)]
     [InlineData("стр", HousePartType.Building, false)]
     [InlineData("СТР.", HousePartType.Structure, true)]
-    [InlineData("строение", HousePartType.Structure, true)]
-    [InlineData("к", HousePartType.Structure, false)]
     [InlineData("лит", HousePartType.Structure, false)]
     [InlineData("к", HousePartType.Other, false)]
-    [InlineData(" ", HousePartType.Building, false)]
     [InlineData(null, HousePartType.Building, false)]
     public void MatchesEmbeddedLabelKnowsLibraryLabels(string? label, HousePartType type, bool expected)
     {

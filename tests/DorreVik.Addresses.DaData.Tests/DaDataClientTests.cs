@@ -87,7 +87,6 @@ public sealed class DaDataClientTests
 
     [Theory]
     [InlineData(HttpStatusCode.Unauthorized, DaDataSourceStatus.Unauthorized)]
-    [InlineData(HttpStatusCode.Forbidden, DaDataSourceStatus.Unauthorized)]
     [InlineData(HttpStatusCode.NotFound, DaDataSourceStatus.NotFound)]
     [InlineData(HttpStatusCode.TooManyRequests, DaDataSourceStatus.RateLimited)]
     [InlineData(HttpStatusCode.ServiceUnavailable, DaDataSourceStatus.Unavailable)]

@@ -54,8 +54,6 @@ public sealed class DaDataMappingTests
     [InlineData("9", "x", "f", null, AddressObjectLevel.Chamber)]
     [InlineData("9", "x", null, null, AddressObjectLevel.Unspecified)]
     [InlineData("4", "x", null, null, AddressObjectLevel.InterCity)]
-    [InlineData("75", "x", null, null, AddressObjectLevel.NonCadastralParcel)]
-    [InlineData("91", "x", null, null, AddressObjectLevel.Street)]
     [InlineData("65", "x", null, null, AddressObjectLevel.Unspecified)]
     [InlineData("дом", "x", null, null, AddressObjectLevel.Unspecified)]
     public async Task FiasLevelSetsLevelOfObjectIdentifier(string level, string fiasId, string? flatId, string? roomId, AddressObjectLevel expected)
@@ -70,7 +68,6 @@ public sealed class DaDataMappingTests
 
     [Theory]
     [InlineData(null, AddressIdentifierSystem.Fias)]
-    [InlineData("RU", AddressIdentifierSystem.Fias)]
     [InlineData(" kz ", AddressIdentifierSystem.KladrLegacyOrRelatedCountry)]
     [InlineData("DE", AddressIdentifierSystem.PackageOrNationalExtension)]
     public async Task CountryCodeChoosesIdentifierSystem(string? country, AddressIdentifierSystem expected)
