@@ -63,7 +63,7 @@ public sealed class DaDataSuggestClient : IDaDataSuggestClient
         }
 
         var normalized = _queries.Normalize(query.Trim());
-        if (normalized.Length < 3)
+        if (normalized.Length < DaDataSourceLimits.MinSuggestQueryLength)
         {
             return DaDataSourceResult<IReadOnlyList<DaDataAddress>>.Failure(DaDataSourceStatus.InvalidRequest,
                 "Строка запроса короче минимальной длины источника.");
@@ -293,7 +293,7 @@ internal sealed class DaDataHttpTransport
             return DaDataSourceStatus.NotFound;
         }
 
-        if ((int)statusCode == 429)
+        if (statusCode == System.Net.HttpStatusCode.TooManyRequests)
         {
             return DaDataSourceStatus.RateLimited;
         }
