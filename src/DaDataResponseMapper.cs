@@ -85,31 +85,7 @@ namespace DorreVik.Addresses.DaData.Serialization
         {
             if (data == null)
             {
-                return new DaDataAddress(
-                    value,
-                    unrestrictedValue,
-                    null, null, null,
-                    null, null, null,
-                    null, null, null,
-                    null, null, null,
-                    null, null,
-                    null, null, null,
-                    null, null,
-                    null, null,
-                    null,
-                    null, null,
-                    null, null, null, null,
-                    null,
-                    null, null, null, null, null,
-                    null,
-                    null,
-                    null,
-                    null,
-                    null,
-                    null,
-                    null, null, null,
-                    null,
-                    null);
+                return new DaDataAddress(value, unrestrictedValue);
             }
 
             int? rawLevel = ParseFiasLevel(data.FiasLevel);
@@ -306,7 +282,7 @@ namespace DorreVik.Addresses.DaData.Serialization
 
             return int.TryParse(value.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out int result)
                 ? result
-                : (int?)null;
+                : null;
         }
 
         internal static AddressObjectLevel MapFiasLevel(int? rawLevel)
@@ -372,7 +348,7 @@ namespace DorreVik.Addresses.DaData.Serialization
             }
 
             return double.IsNaN(result) || double.IsInfinity(result) || result < minimum || result > maximum
-                ? (double?)null
+                ? null
                 : result;
         }
 
