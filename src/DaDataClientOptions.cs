@@ -25,7 +25,7 @@ public sealed class DaDataOptions
     /// </summary>
     /// <param name="apiToken">Маркер подсказок.</param>
     /// <param name="baseUrl">Адрес операции подсказок или null для адреса по умолчанию.</param>
-    /// <param name="secretKey">Secret источника либо null.</param>
+    /// <param name="secretKey">Секретный ключ источника либо null.</param>
     /// <param name="referrer">Ссылка источника либо null.</param>
     /// <param name="cleanBaseUrl">Адрес операции стандартизации или null для адреса по умолчанию.</param>
     public DaDataOptions(
@@ -65,9 +65,9 @@ public sealed class DaDataOptions
     public string CleanBaseUrl { get; }
 
     /// <summary>
-    /// Secret источника, если он передан.
+    /// Секретный ключ источника, если он передан.
     /// </summary>
-    /// <returns>Secret либо null.</returns>
+    /// <returns>Секретный ключ либо null.</returns>
     public string? SecretKey { get; }
 
     /// <summary>

@@ -17,17 +17,17 @@ public sealed class DaDataAddress
     /// </summary>
     /// <param name="value">Значение value источника.</param>
     /// <param name="unrestrictedValue">Значение unrestricted_value источника.</param>
-    /// <param name="region">Name региона.</param>
-    /// <param name="regionWithType">Name региона с типом.</param>
+    /// <param name="region">Имя региона.</param>
+    /// <param name="regionWithType">Имя региона с типом.</param>
     /// <param name="regionType">Тип региона.</param>
-    /// <param name="city">Name города.</param>
-    /// <param name="cityWithType">Name города с типом.</param>
+    /// <param name="city">Имя города.</param>
+    /// <param name="cityWithType">Имя города с типом.</param>
     /// <param name="cityType">Тип города.</param>
-    /// <param name="settlement">Name населённого пункта.</param>
-    /// <param name="settlementWithType">Name населённого пункта с типом.</param>
+    /// <param name="settlement">Имя населённого пункта.</param>
+    /// <param name="settlementWithType">Имя населённого пункта с типом.</param>
     /// <param name="settlementType">Тип населённого пункта.</param>
-    /// <param name="street">Name улицы.</param>
-    /// <param name="streetWithType">Name улицы с типом.</param>
+    /// <param name="street">Имя улицы.</param>
+    /// <param name="streetWithType">Имя улицы с типом.</param>
     /// <param name="streetType">Тип улицы.</param>
     /// <param name="house">Номер здания.</param>
     /// <param name="houseType">Тип номера здания.</param>
@@ -57,9 +57,9 @@ public sealed class DaDataAddress
     /// <param name="latitude">Широта.</param>
     /// <param name="longitude">Долгота.</param>
     /// <param name="identifiers">Идентификаторы иерархии.</param>
-    /// <param name="area">Name района.</param>
+    /// <param name="area">Имя района.</param>
     /// <param name="areaType">Тип района.</param>
-    /// <param name="areaWithType">Name района с типом.</param>
+    /// <param name="areaWithType">Имя района с типом.</param>
     /// <param name="rawLatitude">Исходное строковое значение широты либо null.</param>
     /// <param name="rawLongitude">Исходное строковое значение долготы либо null.</param>
     public DaDataAddress(
