@@ -75,7 +75,7 @@ public sealed class DaDataAddressConverter
             evidence.Add(new AddressEvidence(
                 address.Quality.ToString(),
                 AddressReferenceSource.DaData,
-                default(AddressObjectLevel),
+                AddressObjectLevel.Unspecified,
                 null,
                 "qc"));
         }
